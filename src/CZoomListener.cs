@@ -1,0 +1,11 @@
+using System;
+
+namespace SimplePiano
+{
+    /// <summary>
+    /// All three zoom stages share ZoomEventArgs for their event data.
+    /// </summary>
+    public delegate void ZoomBeginEventHandler(Object sender, ZoomEventArgs e);
+    public delegate void ZoomChangedEventHandler(Object sender, ZoomEventArgs e);
+    public delegate void ZoomEndEventHandler(Object sender, ZoomEventArgs e);
+}

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace SimplePiano
 {
-    public class CMemoryInstrument : CInstrument
+    public class CMemoryInstrument : CInstrumentOld
     {
         private List<byte[]> mNotesData = new List<byte[]>();
 
@@ -36,7 +36,7 @@ namespace SimplePiano
             SetOctave(mCurrentOctave);
         }
 
-        public override void PlayNote(int Note)
+        public override int PlayNote(int Note)
         {
             // Note is 1-based and must be 1 to 14. Each play gets a new stream over the cached
             // bytes.
@@ -47,7 +47,7 @@ namespace SimplePiano
             // first voice's stream.
             mPolyphonyIndex++;
             mPolyphonyIndex %= mPolyphonyCount;
-
+            return -1;
         }
     }
 }

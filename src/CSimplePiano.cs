@@ -308,7 +308,7 @@ namespace SimplePiano
         {
             try
             {
-                string BasePath = mAppPath + @"\Skins\";
+                string BasePath = Path.Combine(mAppPath, "Skins") + Path.DirectorySeparatorChar;
                 // A missing skin folder falls back to "Default".
                 if (!Directory.Exists(BasePath + SkinName))
                 {
@@ -320,7 +320,7 @@ namespace SimplePiano
                 // DisplayRect is filled before it is used.
                 this.Invoke((System.Action)(() => DisplayRect = this.Bounds));
 
-                BasePath = BasePath + SkinName + @"\";
+                BasePath = BasePath + SkinName + Path.DirectorySeparatorChar;
                 CSkinData SkinData = new CSkinData(BasePath, DisplayRect.Size);
 
                 // The skin's "Display" rectangle must match the form bounds exactly. Any mismatch,
@@ -1020,6 +1020,7 @@ namespace SimplePiano
             this.Controls.Add(this.panel1);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
             this.Location = new System.Drawing.Point(0, 0);
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.MinimizeBox = false;
             this.Name = "CSimplePiano";
             this.Text = "SimplePiano";

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 
 namespace SimplePiano
 {
@@ -8,4 +9,18 @@ namespace SimplePiano
     public delegate void ZoomBeginEventHandler(Object sender, ZoomEventArgs e);
     public delegate void ZoomChangedEventHandler(Object sender, ZoomEventArgs e);
     public delegate void ZoomEndEventHandler(Object sender, ZoomEventArgs e);
+
+    public class ZoomEventArgs : EventArgs
+    {
+        private Point[] mPoints;
+        public Point[] Points
+        {
+            get { return mPoints; }
+        }
+
+        public ZoomEventArgs(Point[] Points)
+        {
+            mPoints = Points;
+        }
+    }
 }

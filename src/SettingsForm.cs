@@ -640,7 +640,7 @@ namespace SimplePiano
             lblVersion.Text = Assembly.GetExecutingAssembly().GetName().Version.ToString(2);
 
             string directory = System.IO.Path.GetDirectoryName(exeName);
-            string[] subDirs = System.IO.Directory.GetDirectories(directory + "\\sounds");
+            string[] subDirs = System.IO.Directory.GetDirectories(System.IO.Path.Combine(directory, "Sounds"));
 
             // Each path is "<directory>\sounds\<name>", so skipping directory.Length plus 8
             // characters (the backslash, "sounds", and the next backslash) leaves just the
@@ -649,7 +649,7 @@ namespace SimplePiano
             foreach (string dir in subDirs)
                 lbSounds.Items.Add(dir.Substring(directory.Length + 8));
 
-            subDirs = System.IO.Directory.GetDirectories(directory + "\\skins");
+            subDirs = System.IO.Directory.GetDirectories(System.IO.Path.Combine(directory, "Skins"));
             // Same as for sounds, but "\skins\" is 7 characters long. Both offsets have to change
             // if either folder name changes.
             foreach (string dir in subDirs)

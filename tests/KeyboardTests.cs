@@ -34,10 +34,10 @@ namespace SimplePiano.Tests
             Assert.True(Speaker.Heard(Tones.Of(2, 9), 0x70));
             Piano.Up(X, TestPiano.KeyY(6));
             Assert.False(Piano.KeyPressed(6));
-            TestPiano.Pump(1000);
-            int Length = Speaker.Played().Length;
-            TestPiano.Pump(1000);
-            Assert.Equal(Length, Speaker.Played().Length);
+            TestPiano.Pump(500);
+            long Size = Speaker.Size();
+            TestPiano.Pump(500);
+            Assert.Equal(Size, Speaker.Size());
             Piano.Close();
         }
 

@@ -201,9 +201,23 @@ namespace SimplePiano.Tests
             return Directory.GetFiles(Path.GetDirectoryName(Output), Path.GetFileName(Output) + "*");
         }
 
+        private string[] New()
+        {
+            return Files().Where(f => !mBefore.Contains(f)).OrderBy(f => f).ToArray();
+        }
+
+        /// <summary>
+        /// The first 64 KB of each sound: the stand-in plays at once, so that a looping sound
+        /// writes without pause until it is stopped.
+        /// </summary>
         public byte[] Played()
         {
-            return Files().Where(f => !mBefore.Contains(f)).OrderBy(f => f).SelectMany(f => File.ReadAllBytes(f)).ToArray();
+            return New().SelectMany(f => File.ReadAllBytes(f).Take(65536)).ToArray();
+        }
+
+        public long Size()
+        {
+            return New().Sum(f => new FileInfo(f).Length);
         }
 
         /// <summary>Waits up to 3 s for each value to be heard.</summary>
@@ -214,7 +228,7 @@ namespace SimplePiano.Tests
 
         public int Sounds()
         {
-            return Files().Count(f => !mBefore.Contains(f));
+            return New().Length;
         }
     }
 }

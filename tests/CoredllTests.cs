@@ -6,6 +6,7 @@ using Xunit;
 
 namespace SimplePiano.Tests
 {
+    [Collection("Piano")]
     public class CoredllTests
     {
         const int X = TestPiano.NormalX;

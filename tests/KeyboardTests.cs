@@ -5,6 +5,7 @@ using Xunit;
 
 namespace SimplePiano.Tests
 {
+    [Collection("Piano")]
     public class KeyboardTests
     {
         const int X = TestPiano.NormalX;

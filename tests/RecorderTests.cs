@@ -9,6 +9,7 @@ using Xunit;
 
 namespace SimplePiano.Tests
 {
+    [Collection("Piano")]
     public class RecorderTests
     {
         const int X = TestPiano.NormalX;

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace SimplePiano.Tests
 {
+    [Collection("Piano")]
     public class SettingsTests
     {
         const int X = TestPiano.NormalX;

@@ -135,6 +135,62 @@ namespace SimplePiano.Tests
     }
 
     /// <summary>
+    /// The settings that the tests write, kept as the user had them before the first test and
+    /// put back after the last: the program's own key and the phone's HTC keys (pinch settings).
+    /// A key that was not there is deleted again.
+    /// </summary>
+    public class SavedSettings : IDisposable
+    {
+        private readonly List<Action> mRestore = new List<Action>();
+
+        public SavedSettings()
+        {
+            Save(Registry.CurrentUser, @"Software\SimplePiano");
+            Save(Registry.LocalMachine, @"Software\HTC");
+        }
+
+        private void Save(RegistryKey Root, string Path)
+        {
+            mRestore.Add(() => Root.DeleteSubKeyTree(Path, false));
+            Copy(Root, Path);
+        }
+
+        /// <summary>Adds what makes the key and its subkeys again, with their values.</summary>
+        private void Copy(RegistryKey Root, string Path)
+        {
+            using (RegistryKey Key = Root.OpenSubKey(Path))
+            {
+                if (Key == null)
+                {
+                    return;
+                }
+                mRestore.Add(() => Root.CreateSubKey(Path).Close());
+                foreach (string Name in Key.GetValueNames())
+                {
+                    object Value = Key.GetValue(Name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                    RegistryValueKind Kind = Key.GetValueKind(Name);
+                    mRestore.Add(() => { using (RegistryKey Again = Root.CreateSubKey(Path)) Again.SetValue(Name, Value, Kind); });
+                }
+                foreach (string Sub in Key.GetSubKeyNames())
+                {
+                    Copy(Root, Path + @"\" + Sub);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            mRestore.ForEach(Restore => Restore());
+        }
+    }
+
+    /// <summary>The tests that start the program, which saves its settings when it closes.</summary>
+    [CollectionDefinition("Piano")]
+    public class PianoCollection : ICollectionFixture<SavedSettings>
+    {
+    }
+
+    /// <summary>
     /// Sound folders for the tests: every WAV holds one sample value for its whole length, so
     /// that what the speaker stand-in wrote tells which file played.
     /// </summary>

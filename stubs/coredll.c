@@ -1,8 +1,9 @@
 /*
  * Stand-in for coredll, the phone's system library (Windows Mobile), built into the
- * program's folder as libcoredll.so and libCoredll.so. It holds only the five calls that
- * SimplePiano makes: window messages and window procedures as a window system keeps
- * them, and the notification LEDs, whose changes it reports on standard error.
+ * program's folder as libcoredll.so (src/App.config maps Coredll to it). It holds only
+ * the five calls that SimplePiano makes: window messages and window procedures as a
+ * window system keeps them, and the notification LEDs, whose changes it reports on
+ * standard error.
  */
 #include <stdint.h>
 #include <stdio.h>

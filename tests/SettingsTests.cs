@@ -122,7 +122,7 @@ namespace SimplePiano.Tests
             Assert.Equal(new[] { false, false, false, false }, Before);
 
             // Mono keeps a deleted key in this process: the keys are made after the check
-            // without them, and deleted at the end for the next run.
+            // without them; SavedSettings puts them back as they were after the last test.
             RegistryKey TouchGL = Registry.LocalMachine.CreateSubKey(@"Software\HTC\TouchGL");
             TouchGL.SetValue("PinchFingerInterval", 300);
             TouchGL.CreateSubKey(@"Pinch\WhiteList\SimplePiano").DeleteValue("ProcName", false);
@@ -156,7 +156,6 @@ namespace SimplePiano.Tests
             });
             Assert.Null(Registry.LocalMachine.OpenSubKey(@"Software\HTC\TouchGL\Pinch\WhiteList\SimplePiano").GetValue("ProcName"));
 
-            Registry.LocalMachine.DeleteSubKeyTree(@"Software\HTC", false);
             Piano.Close();
         }
 

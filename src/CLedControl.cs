@@ -15,9 +15,9 @@ namespace SimplePiano
 
         private NLED_SETTINGS_INFO mLedInfo = new NLED_SETTINGS_INFO();
         /// <summary>
-        /// Every call passes device id 1, whichever LED number is set.
+        /// Every call passes info id 2 (NLED_SETTINGS_INFO_ID), whichever LED number is set.
         /// </summary>
-        private int mDeviceID = 1;
+        private int mDeviceID = 2;
 
         #region Properties
         public int LedNum

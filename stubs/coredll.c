@@ -12,6 +12,7 @@
 
 #define GWL_WNDPROC (-4)
 #define MAX_ENTRIES 256
+#define NLED_SETTINGS_INFO_ID 2
 
 typedef intptr_t (*WNDPROC)(void *hWnd, unsigned int msg, intptr_t wParam, intptr_t lParam);
 
@@ -112,12 +113,20 @@ intptr_t CallWindowProc(intptr_t proc, void *hWnd, unsigned int msg, intptr_t wP
     return ((WNDPROC)proc)(hWnd, msg, wParam, lParam);
 }
 
-/* Keeps each LED's state and reports every change: LED number, then off, on or blink. */
+/*
+ * Keeps each LED's state and reports every change: LED number, then off, on or blink.
+ * Like the driver, it takes only settings (info id 2, NLED_SETTINGS_INFO_ID) and refuses
+ * any other id.
+ */
 int NLedSetDevice(int deviceId, NLED_SETTINGS_INFO *info)
 {
     static const char *stateNames[] = { "off", "on", "blink" };
     int led = info->LedNum;
     int state = info->OffOnBlink;
+    if (deviceId != NLED_SETTINGS_INFO_ID)
+    {
+        return 0;
+    }
     if (led >= 0 && led < MAX_ENTRIES && ledStates[led] != state)
     {
         ledStates[led] = state;

@@ -22,7 +22,7 @@ namespace SimplePiano
                 // Index 0 is note 1.
                 for (int i = 1; i < 15; i++)
                 {
-                    BinaryReader midiReader = new BinaryReader(File.Open(mSoundPath + "\\" + mCurrentOctave.ToString() + "\\" + i.ToString() + ".wav", FileMode.Open));
+                    BinaryReader midiReader = new BinaryReader(File.OpenRead(mSoundPath + "\\" + mCurrentOctave.ToString() + "\\" + i.ToString() + ".wav"));
                     byte[] noteData = midiReader.ReadBytes((int)midiReader.BaseStream.Length);
                     mNotesData.Add(noteData);
                     midiReader.Close();
@@ -33,7 +33,10 @@ namespace SimplePiano
         protected override void SetSound(string SoundPath)
         {
             mSoundPath = SoundPath;
-            SetOctave(mCurrentOctave);
+            // SetOctave loads only a new octave, so the current one is forgotten first.
+            int Octave = mCurrentOctave;
+            mCurrentOctave = -1;
+            SetOctave(Octave);
         }
 
         public override int PlayNote(int Note)

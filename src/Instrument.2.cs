@@ -174,60 +174,67 @@ namespace SimplePiano
                 mPath = Path;
                 mData.Clear();
 
-                StreamReader sr = new StreamReader(File.Open(mPath + @"\Sound.lst", FileMode.Open));
+                StreamReader sr = new StreamReader(File.OpenRead(mPath + @"\Sound.lst"));
                 int Octave = -1;
 
-                while (sr.EndOfStream == false)
+                // The file is closed also when a line does not parse.
+                try
                 {
-                    string Line = sr.ReadLine();
-                    if (Line.Trim().Length != 0 && Line[0] != '#')
+                    while (sr.EndOfStream == false)
                     {
-                        if (Line[0] == '[')
+                        string Line = sr.ReadLine();
+                        if (Line.Trim().Length != 0 && Line[0] != '#')
                         {
-                            string[] SplitResult = Line.Split("[]".ToCharArray()); //Split on braced - should result with "","Octave#",""					
-                            Octave = Convert.ToInt32(SplitResult[1]);
-                            mData.Add(Octave, new Dictionary<int, CNoteData>());
-                        }
-                        else
-                        {
-                            string[] SplitResult = Line.Split("=,".ToCharArray());
+                            if (Line[0] == '[')
+                            {
+                                string[] SplitResult = Line.Split("[]".ToCharArray()); //Split on braced - should result with "","Octave#",""					
+                                Octave = Convert.ToInt32(SplitResult[1]);
+                                mData.Add(Octave, new Dictionary<int, CNoteData>());
+                            }
+                            else
+                            {
+                                string[] SplitResult = Line.Split("=,".ToCharArray());
 
-                            enmNotes Note = (enmNotes)Enum.Parse(typeof(enmNotes), SplitResult[0], true);
-                            int Loop = 0;
-                            // FirstSound and LoopSound both default to the main file and already
-                            // include the folder path. "loopsound" replaces only the loop file.
-                            string LoopSound = mPath + @"\" + SplitResult[1];
-                            int MinimumLength = 0;
-                            string FirstSound = mPath + @"\" + SplitResult[1];
-							if (SplitResult.Length > 2)
-							{
-                                for (int i = 2; i < SplitResult.Length; i++)
-                                {
-                                    // Unknown keys are skipped. A known key consumes the next
-                                    // field as its value, e.g.
-                                    // "C=a.wav,loop,-1,minimumlength,150".
-                                    switch (SplitResult[i].Trim().ToLower())
+                                enmNotes Note = (enmNotes)Enum.Parse(typeof(enmNotes), SplitResult[0], true);
+                                int Loop = 0;
+                                // FirstSound and LoopSound both default to the main file and already
+                                // include the folder path. "loopsound" replaces only the loop file.
+                                string LoopSound = mPath + @"\" + SplitResult[1];
+                                int MinimumLength = 0;
+                                string FirstSound = mPath + @"\" + SplitResult[1];
+								if (SplitResult.Length > 2)
+								{
+                                    for (int i = 2; i < SplitResult.Length; i++)
                                     {
-                                        case "loop":
-                                            Loop = Convert.ToInt32(SplitResult[++i]);
-                                            break;
-                                        case "loopsound":
-                                            LoopSound = mPath + @"\" + SplitResult[++i];
-                                            break;
-                                        case "minimumlength":
-                                            MinimumLength = Convert.ToInt32(SplitResult[++i]);
-                                            break;
+                                        // Unknown keys are skipped. A known key consumes the next
+                                        // field as its value, e.g.
+                                        // "C=a.wav,loop,-1,minimumlength,150".
+                                        switch (SplitResult[i].Trim().ToLower())
+                                        {
+                                            case "loop":
+                                                Loop = Convert.ToInt32(SplitResult[++i]);
+                                                break;
+                                            case "loopsound":
+                                                LoopSound = mPath + @"\" + SplitResult[++i];
+                                                break;
+                                            case "minimumlength":
+                                                MinimumLength = Convert.ToInt32(SplitResult[++i]);
+                                                break;
+                                        }
                                     }
-                                }
-							}
+								}
 
-                            // A note line before any "[n]" header throws, because octave -1 has no
-                            // table. A duplicate note or octave throws too.
-                            mData[Octave].Add((int)Note, new CNoteData(FirstSound, LoopSound, Loop, MinimumLength));
+                                // A note line before any "[n]" header throws, because octave -1 has no
+                                // table. A duplicate note or octave throws too.
+                                mData[Octave].Add((int)Note, new CNoteData(FirstSound, LoopSound, Loop, MinimumLength));
+                            }
                         }
                     }
                 }
-                sr.Close();
+                finally
+                {
+                    sr.Close();
+                }
             }
 
             /// <summary>
@@ -259,7 +266,7 @@ namespace SimplePiano
             {
                 try
                 {
-                    return mPath + @"\" + GetNoteData(Octave, Note).FirstSound;
+                    return GetNoteData(Octave, Note).FirstSound;
                 }
                 catch { }
                 return null;
@@ -364,12 +371,11 @@ namespace SimplePiano
                     return;
                 }
 
-                mNoteData = NoteData;
-
                 if (mPlayerThread != null)
                 {
                     Stop();
                 }
+                mNoteData = NoteData;
                 mPlayerThread = new Thread(new ThreadStart(PlaySoundThreadFunction));
                 mPlayerThread.Start();
                 
@@ -414,19 +420,20 @@ namespace SimplePiano
                     try
                     {
                         // PlaySync keeps the repeats from starting until the first sound has
-                        // ended. The loops re-check mContinueLooping between passes.
+                        // ended. The loops re-check mContinueLooping between passes, and end once
+                        // a newer Play has started another thread on this voice.
                         mFirstPlayer.PlaySync();
 
                         if (mNoteData.Loop == -1)
                         {
-                            while (mContinueLooping)
+                            while (mContinueLooping && mPlayerThread == Thread.CurrentThread)
                             {
                                 mLoopPlayer.PlaySync();
                             }
                         }
                         else
                         {
-                            for (int i = 0; i < mNoteData.Loop && mContinueLooping; i++)
+                            for (int i = 0; i < mNoteData.Loop && mContinueLooping && mPlayerThread == Thread.CurrentThread; i++)
                             {
                                 mLoopPlayer.PlaySync();
                             }
@@ -434,8 +441,9 @@ namespace SimplePiano
                     }
                     catch { }
                 }
-                // Marks the voice idle, so Play and Dispose skip it.
-                mPlayerThread = null;
+                // Marks the voice idle, so Play and Dispose skip it, unless a newer Play has
+                // already started another thread.
+                Interlocked.CompareExchange(ref mPlayerThread, null, Thread.CurrentThread);
             }
 
             public void Dispose()

@@ -209,45 +209,52 @@ namespace SimplePiano
                 // In Sound.lst, "[n]" starts octave n, and each following line is "Name=File" with
                 // an optional ",loop,count". '#' and '[' count only as the first character, and
                 // blank lines are skipped.
-                StreamReader sr = new StreamReader(File.Open(mPath + @"\Sound.lst", FileMode.Open));
+                StreamReader sr = new StreamReader(File.OpenRead(mPath + @"\Sound.lst"));
                 int Octave = -1;
 
-                while (sr.EndOfStream == false)
+                // The file is closed also when a line does not parse.
+                try
                 {
-                    string Line = sr.ReadLine();
-                    if (Line.Trim().Length != 0 && Line[0] != '#')
+                    while (sr.EndOfStream == false)
                     {
-                        if (Line[0] == '[')
+                        string Line = sr.ReadLine();
+                        if (Line.Trim().Length != 0 && Line[0] != '#')
                         {
-                            string[] SplitResult = Line.Split("[]".ToCharArray()); //Split on braced - should result with "","Octave#",""					
-                            Octave = Convert.ToInt32(SplitResult[1]);
-                            mData.Add(Octave, new Dictionary<int, CNoteData>());
-                        }
-                        else
-                        {
-                            string[] SplitResult = Line.Split("=,".ToCharArray());
+                            if (Line[0] == '[')
+                            {
+                                string[] SplitResult = Line.Split("[]".ToCharArray()); //Split on braced - should result with "","Octave#",""					
+                                Octave = Convert.ToInt32(SplitResult[1]);
+                                mData.Add(Octave, new Dictionary<int, CNoteData>());
+                            }
+                            else
+                            {
+                                string[] SplitResult = Line.Split("=,".ToCharArray());
 
-                            enmNotes Note = (enmNotes)Enum.Parse(typeof(enmNotes), SplitResult[0], true);
-                            int Loop = 0;
-							if (SplitResult.Length > 2)
-							{
-								for (int i = 2; i < SplitResult.Length; i++)
+                                enmNotes Note = (enmNotes)Enum.Parse(typeof(enmNotes), SplitResult[0], true);
+                                int Loop = 0;
+								if (SplitResult.Length > 2)
 								{
-									if (SplitResult[i].Trim().ToLower() == "loop")
+									for (int i = 2; i < SplitResult.Length; i++)
 									{
-										// ++i consumes the value after "loop", so "C=c.wav,loop,1"
-										// gives Loop 1.
-										Loop = Convert.ToInt32(SplitResult[++i]);
+										if (SplitResult[i].Trim().ToLower() == "loop")
+										{
+											// ++i consumes the value after "loop", so "C=c.wav,loop,1"
+											// gives Loop 1.
+											Loop = Convert.ToInt32(SplitResult[++i]);
+										}
 									}
 								}
-							}
-                            // A note line before any header uses octave -1, which has no table,
-                            // and throws. A repeated note or octave header also throws on Add.
-                            mData[Octave].Add((int)Note, new CNoteData(SplitResult[1], Loop));
+                                // A note line before any header uses octave -1, which has no table,
+                                // and throws. A repeated note or octave header also throws on Add.
+                                mData[Octave].Add((int)Note, new CNoteData(SplitResult[1], Loop));
+                            }
                         }
                     }
                 }
-                sr.Close();
+                finally
+                {
+                    sr.Close();
+                }
             }
 
             public string GetNote(int Octave, int Note)

@@ -33,7 +33,13 @@ namespace SimplePiano.Tests
         [Fact]
         public void CInstrumentPlaysWhatSoundLstSets()
         {
-            CInstrument Piano = new CInstrument(Rules(), 4);
+            string Dir = Rules();
+            CInstrument Piano;
+            // Sound.lst is only read, so that another reader may hold it open.
+            using (File.OpenRead(Path.Combine(Dir, "Sound.lst")))
+            {
+                Piano = new CInstrument(Dir, 4);
+            }
 
             Speaker Speaker = new Speaker();
             Piano.PlayNote(1, 2);
@@ -69,7 +75,12 @@ namespace SimplePiano.Tests
         [Fact]
         public void CSoundListInstrumentReturnsTheVoiceOfALoopingNoteOnly()
         {
-            CSoundListInstrument Piano = new CSoundListInstrument(Rules(), 3);
+            string Dir = Rules();
+            CSoundListInstrument Piano;
+            using (File.OpenRead(Path.Combine(Dir, "Sound.lst")))
+            {
+                Piano = new CSoundListInstrument(Dir, 3);
+            }
             Speaker Speaker = new Speaker();
             int Voice = Piano.PlayNote(2, 2);
             Assert.Equal(0, Voice);
@@ -101,6 +112,18 @@ namespace SimplePiano.Tests
             Assert.Equal(-1, Piano.PlayNote(3));
             Assert.True(Speaker.Heard(0x43));
             Assert.DoesNotContain((byte)0x44, Speaker.Played());
+
+            // Another sound folder replaces the notes of the same octave.
+            string Other = Path.Combine(Tones.Folder("Memory2"), "2");
+            Directory.CreateDirectory(Other);
+            for (int i = 1; i <= 14; i++)
+            {
+                Tones.Wav(Other, i + ".wav", (byte)(0x60 + i), 8000);
+            }
+            Piano.CurrentSound = Tones.Folder("Memory2");
+            Speaker = new Speaker();
+            Piano.PlayNote(3);
+            Assert.True(Speaker.Heard(0x63));
         }
     }
 }

@@ -676,10 +676,14 @@ namespace SimplePiano
                         tbInterval.Text = ((int)val).ToString();
                     tbInterval.Enabled = (val != null);
 
+                    key.Close();
                     key = Registry.LocalMachine.OpenSubKey(@"Software\HTC\TouchGL\Pinch\WhiteList\SimplePiano");
                     val = null;
                     if (key != null)
+                    {
                         val = key.GetValue("ProcName");
+                        key.Close();
+                    }
 
                     // A ProcName value under the WhiteList\SimplePiano key is what marks the
                     // program as registered. Set is only offered once registered.
@@ -707,6 +711,7 @@ namespace SimplePiano
                  key.Close();
                  btnRegisterMT.Enabled = false;
                  btnUnregisterMT.Enabled = true;
+                 btnSet.Enabled = true;
 
                  MessageBox.Show("SimplePiano was succeffully registered for multitouch events\nDevice must be rebooted for changes to take effect", "SimplePiano", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
              }
@@ -730,6 +735,7 @@ namespace SimplePiano
                     MessageBox.Show("SimplePiano was succeffully unregistered from multitouch events\nDevice must be rebooted for changes to take effect", "SimplePiano", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
                     btnRegisterMT.Enabled = true;
                     btnUnregisterMT.Enabled = false;
+                    btnSet.Enabled = false;
                 }
                 catch (Exception)
                 {
@@ -748,12 +754,11 @@ namespace SimplePiano
             if (key != null)
             {
 
-                int val = 0;
-                // Text that does not parse becomes 0, which passes the check below and is written
-                // out as 0.
+                int val = -1;
+                // Text that does not parse keeps -1, which the check below rejects.
                 try { val = Convert.ToInt32(tbInterval.Text); }
                 catch { }
-                // Only negative numbers are rejected. The key is closed on this early return too.
+                // Negative numbers are rejected. The key is closed on this early return too.
                 if (val < 0)
                 {
                     MessageBox.Show("Ilegal interval value", "SimplePiano", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
@@ -806,11 +811,17 @@ namespace SimplePiano
                 fileDialog.Filter = "SimplePianoRecording File (*.spr)|*.spr";
                 if (fileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    // FileMode.Create truncates an existing file. An exception from Save skips
-                    // Close and leaves the file open.
+                    // FileMode.Create truncates an existing file. The file is closed also when
+                    // Save throws.
                     StreamWriter sw = new StreamWriter(new FileStream(fileDialog.FileName, FileMode.Create));
-                    mRecorder.Save(sw);
-                    sw.Close();
+                    try
+                    {
+                        mRecorder.Save(sw);
+                    }
+                    finally
+                    {
+                        sw.Close();
+                    }
                 }
             }
         }
@@ -823,10 +834,16 @@ namespace SimplePiano
             {
                 if (mRecorder == null)
                     mRecorder = new CRecorder(5);
-                // The streams are not closed if Load throws.
-                StreamReader sr = new StreamReader(new FileStream(fileDialog.FileName, FileMode.Open));
-				mRecorder.Load(sr);
-                sr.Close();
+                // The streams are closed also if Load throws.
+                StreamReader sr = new StreamReader(new FileStream(fileDialog.FileName, FileMode.Open, FileAccess.Read));
+                try
+                {
+                    mRecorder.Load(sr);
+                }
+                finally
+                {
+                    sr.Close();
+                }
             }
         }
 

@@ -140,6 +140,8 @@ namespace SimplePiano.Tests
                 Answer(() => Get<Button>(Settings, "btnSet").PerformClick());
                 Get<TextBox>(Settings, "tbInterval").Text = "-5";
                 Answer(() => Get<Button>(Settings, "btnSet").PerformClick());
+                Get<TextBox>(Settings, "tbInterval").Text = "N/A";
+                Answer(() => Get<Button>(Settings, "btnSet").PerformClick());
                 TestPiano.Choose(Settings, 0);
             });
             Assert.Equal("300", Shown);

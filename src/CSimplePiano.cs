@@ -257,10 +257,22 @@ namespace SimplePiano
             //init
             mPiano = new CInstrument(mAppPath + @"\Sounds\" + mSoundName, mPolyphonyCount);
 
+            FileInfo RecordFile = new FileInfo(mAppPath + @"\Recording.spr");
+            //   load music
+            if (RecordFile.Exists)
+            {
+                // Loads the recording saved by CSimplePiano_Closing, if that file exists. It is
+                // loaded before the skin, since the exit on a failed skin saves it again.
+                StreamReader RecordStream = new StreamReader(File.OpenRead(mAppPath + @"\Recording.spr"));
+                mRecorder.Load(RecordStream);
+                RecordStream.Close();
+            }
+
             // A failed skin load has already shown its message box, and the app then exits.
             if (!InitializeGUI(mSkinName))
             {
                 Application.Exit();
+                return;
             }
 
             this.Invoke((System.Action)(() =>
@@ -268,16 +280,6 @@ namespace SimplePiano
                 panel1.Visible = false;
                 Invalidate();
             }));
-            FileInfo RecordFile = new FileInfo(mAppPath + @"\Recording.spr");
-            //   load music
-            if (RecordFile.Exists)
-            {
-                // Loads the recording saved by CSimplePiano_Closing, if that file exists.
-                StreamReader RecordStream = new StreamReader(File.Open(mAppPath + @"\Recording.spr", FileMode.Open));
-                mRecorder.Load(RecordStream);
-                RecordStream.Close();
-            }
-
         }
         #endregion
 
@@ -300,6 +302,7 @@ namespace SimplePiano
                 mSoundName = (String)RKey.GetValue("Sound", "Piano");
                 mSkinName = (String)RKey.GetValue("Skin", "WVGA.skn");
                 mPolyphonyCount = (int)RKey.GetValue("Polyphony", 5);
+                RKey.Close();
             }
         }
 
@@ -334,7 +337,7 @@ namespace SimplePiano
                 mGuiKeys.Clear();
                 KeyFactory(SkinData, BasePath, "ChordMajorImage", "ChordMajor", enmCommands.ChordMajor);
                 KeyFactory(SkinData, BasePath, "ChordMinorImage", "ChordMinor", enmCommands.ChordMinor);
-                KeyFactory(SkinData, BasePath, "ChodeMinor7Image", "ChordMinor7", enmCommands.ChordMinor);
+                KeyFactory(SkinData, BasePath, "ChodeMinor7Image", "ChordMinor7", enmCommands.ChordMinor7);
 
                 KeyFactory(SkinData, BasePath, "QuitImage", "Quit", enmCommands.Quit);
                 KeyFactory(SkinData, BasePath, "SettingsImage", "Settings", enmCommands.Settings);
@@ -443,6 +446,7 @@ namespace SimplePiano
             RKey.SetValue("Sound", mSoundName);
             RKey.SetValue("Skin", mSkinName);
             RKey.SetValue("Polyphony", mPolyphonyCount);
+            RKey.Close();
 
             mRecorder.Stop();
         }
@@ -517,7 +521,7 @@ namespace SimplePiano
                     PressKey(mScale[(IndexOf + 1) % 12 + 3], 1);
                     PressKey(mScale[(IndexOf + 4) % 12 + 3], 2);
                 }
-                else if (mCordMode == enmCommands.ChordMinor)
+                else if (mCordMode == enmCommands.ChordMinor || mCordMode == enmCommands.ChordMinor7)
                 {
                     int IndexOf = mScale.IndexOf(KeyIdx);
                     PressKey(mScale[IndexOf], 0);
@@ -610,7 +614,8 @@ namespace SimplePiano
         {
             int KeyIdx = KeyAt(e.X, e.Y);
 
-            // Tracks finger 0 only, since mouse input is a single point.
+            // Tracks finger 0 only, since mouse input is a single point; leaving the keyboard
+            // releases the whole chord.
             if (KeyIdx > -1)
             {
                 if(mLastKeyPressed[0] != KeyIdx && mLastKeyPressed[0] != -1)
@@ -624,6 +629,11 @@ namespace SimplePiano
                 if(mLastKeyPressed[0] != -1)
                 {
                     ReleaseKey(0);
+                    if (mCordMode != enmCommands.ChordOff)
+                    {
+                        ReleaseKey(1);
+                        ReleaseKey(2);
+                    }
                 }
             }
         }
@@ -700,6 +710,11 @@ namespace SimplePiano
         //return the key that is pressed or -1 for none
         private int KeyAt(int X, int Y)
         {
+            // Nothing is hit while the loader thread has not yet filled the keys.
+            if (mKeys == null)
+            {
+                return -1;
+            }
             if (mKeyboardRect.Contains(X, Y))
             {
                 // Searches down from 14 and stops before slot 0. Sharp keys are tested before

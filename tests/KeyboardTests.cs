@@ -97,11 +97,57 @@ namespace SimplePiano.Tests
             Assert.True(Speaker.Heard(Tones.Of(2, 0), Tones.Of(2, 3), Tones.Of(2, 7)));
             Piano.Up(X, TestPiano.KeyY(1));
             Assert.False(Piano.KeyPressed(1) || Piano.KeyPressed(10) || Piano.KeyPressed(5));
+            Piano.Down(X, TestPiano.KeyY(1));
+            Piano.Slide(X, 20);
+            Piano.Up(X, 20);
+            Assert.False(Piano.KeyPressed(1) || Piano.KeyPressed(10) || Piano.KeyPressed(5));
 
             Piano.Tap(90, 48);
             Assert.False(Piano.ButtonPressed("ChordMinor"));
             Piano.Down(X, TestPiano.KeyY(1));
             Assert.False(Piano.KeyPressed(3));
+            Piano.Close();
+        }
+
+        [Fact]
+        public void TouchesWhileTheStartScreenLoadsHitNoKey()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\SimplePiano", false);
+            // The loader waits for this thread, which does not pump yet, to read the bounds.
+            TestPiano Piano = new TestPiano();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => Piano.Field<object>("mPiano") != null, 10000));
+            Piano.Down(X, TestPiano.KeyY(1));
+            Piano.Slide(X, TestPiano.KeyY(2));
+            Piano.Up(X, TestPiano.KeyY(2));
+            Piano.Show();
+            Assert.True(TestPiano.Pump(() => !Piano.Controls[0].Visible, 10000));
+            Assert.False(Piano.KeyPressed(1) || Piano.KeyPressed(2));
+            Piano.Close();
+        }
+
+        [Fact]
+        public void ASkinWithBothMinorChordButtonsLoadsAndItsMinor7ButtonWorks()
+        {
+            string Default = Path.Combine(TestPiano.AppDir, "Skins", "Default");
+            string Minor7 = Path.Combine(TestPiano.AppDir, "Skins", "Minor7");
+            Directory.CreateDirectory(Minor7);
+            foreach (string File in Directory.GetFiles(Default, "*.png"))
+            {
+                System.IO.File.Copy(File, Path.Combine(Minor7, Path.GetFileName(File)), true);
+            }
+            System.IO.File.WriteAllText(Path.Combine(Minor7, "Minor7.skn"), System.IO.File.ReadAllText(Path.Combine(Default, "Default.skn"))
+                .Replace("ChordMinor=60,32,60,32", "ChordMinor=60,32,30,32\nChordMinor7=90,32,30,32\nChodeMinor7Image=ChordMinorUp.png,ChordMinorDown.png"));
+            TestPiano Piano = TestPiano.Start();
+            string Message = null;
+            System.Windows.Forms.Timer Error = TestPiano.WhenOpen("Error loading skin", f => { Message = f.Text; f.Close(); });
+            TestPiano.OpenSettings(Piano, Settings => { Settings.Skin = "Minor7"; TestPiano.Choose(Settings, 1); });
+            Error.Stop();
+            Assert.Null(Message);
+            Piano.Tap(105, 48);
+            Assert.True(Piano.ButtonPressed("ChordMinor7"));
+            Assert.False(Piano.ButtonPressed("ChordMinor"));
+            Piano.Down(X, TestPiano.KeyY(1));
+            Assert.True(Piano.KeyPressed(1) && Piano.KeyPressed(10) && Piano.KeyPressed(5));
             Piano.Close();
         }
 

@@ -114,6 +114,23 @@ namespace SimplePiano.Tests
         }
 
         [Fact]
+        public void AStartWhoseSkinFailsEndsTheProgramAndKeepsTheRecording()
+        {
+            string Small = Path.Combine(TestPiano.AppDir, "Skins", "Small");
+            Directory.CreateDirectory(Small);
+            File.WriteAllText(Path.Combine(Small, "Small.skn"), "Display=0,0,120,160\n");
+            File.WriteAllText(RecordingFile, "0,Start,7,2,0\n");
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\SimplePiano").SetValue("Skin", "Small");
+            bool Shown = false;
+            TestPiano.WhenOpen("Error loading skin", f => { Shown = true; f.Close(); });
+            TestPiano Piano = new TestPiano();
+            Piano.Show();
+            Assert.True(TestPiano.Pump(() => Shown, 10000));
+            Assert.True(TestPiano.Pump(() => Piano.IsDisposed, 3000));
+            Assert.Equal("0,Start,7,2,0", File.ReadAllText(RecordingFile).Trim());
+        }
+
+        [Fact]
         public void SettingsRecorderTabSavesLoadsAndSetsRecordMode()
         {
             TestPiano Piano = TestPiano.Start();

@@ -117,7 +117,7 @@ namespace SimplePiano.Tests
             Dialog.Menu.MenuItems[Item].PerformClick();
         }
 
-        public static void WhenOpen(string Title, Action<Form> Answer)
+        public static Timer WhenOpen(string Title, Action<Form> Answer)
         {
             Timer Watch = new Timer();
             Watch.Interval = 50;
@@ -131,6 +131,7 @@ namespace SimplePiano.Tests
                 }
             };
             Watch.Start();
+            return Watch;
         }
     }
 

@@ -131,11 +131,11 @@ namespace SimplePiano.Tests
             string Default = Path.Combine(TestPiano.AppDir, "Skins", "Default");
             string Minor7 = Path.Combine(TestPiano.AppDir, "Skins", "Minor7");
             Directory.CreateDirectory(Minor7);
-            foreach (string File in Directory.GetFiles(Default, "*.png"))
+            foreach (string Image in Directory.GetFiles(Default, "*.png"))
             {
-                System.IO.File.Copy(File, Path.Combine(Minor7, Path.GetFileName(File)), true);
+                File.Copy(Image, Path.Combine(Minor7, Path.GetFileName(Image)), true);
             }
-            System.IO.File.WriteAllText(Path.Combine(Minor7, "Minor7.skn"), System.IO.File.ReadAllText(Path.Combine(Default, "Default.skn"))
+            File.WriteAllText(Path.Combine(Minor7, "Minor7.skn"), File.ReadAllText(Path.Combine(Default, "Default.skn"))
                 .Replace("ChordMinor=60,32,60,32", "ChordMinor=60,32,30,32\nChordMinor7=90,32,30,32\nChodeMinor7Image=ChordMinorUp.png,ChordMinorDown.png"));
             TestPiano Piano = TestPiano.Start();
             string Message = null;

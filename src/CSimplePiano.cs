@@ -156,7 +156,7 @@ namespace SimplePiano
         private string mSoundName;
         private string mSkinName;
 
-        private enmCommands mCordMode = enmCommands.ChordOff;
+        private enmCommands mChordMode = enmCommands.ChordOff;
         private int mPolyphonyCount = 5;
         private int mNumberOfFingers = 5;
 
@@ -250,7 +250,7 @@ namespace SimplePiano
 
             //app info
             mAppName = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-            mAppPath = Path.GetDirectoryName(mAppName); ;
+            mAppPath = Path.GetDirectoryName(mAppName);
 
             //load registry info
             LoadRegistryParams();
@@ -345,8 +345,8 @@ namespace SimplePiano
                 KeyFactory(SkinData, BasePath, "ReplayImage", "Replay", enmCommands.Replay);
 
                            
-                string[] Temp = SkinData.GetStrings("ToolbarImage");
-                mBackgroundBMP = new Bitmap(BasePath + Temp[0]);
+                string[] ImageFiles = SkinData.GetStrings("ToolbarImage");
+                mBackgroundBMP = new Bitmap(BasePath + ImageFiles[0]);
 
                 mBackgroundRect = SkinData.GetRectangle("Toolbar");
 
@@ -358,9 +358,9 @@ namespace SimplePiano
                 {
                     mOctaveKeys[i - 1] = new CGUIKey();
                     mOctaveKeys[i - 1].Bounds = SkinData.GetRectangle("Octave" + i);
-                    Temp = SkinData.GetStrings("Octave" + i + "Image");
-                    mOctaveKeys[i - 1].ImageUp = new Bitmap(BasePath + Temp[0]);
-                    mOctaveKeys[i - 1].ImageDown = new Bitmap(BasePath + Temp[1]);
+                    ImageFiles = SkinData.GetStrings("Octave" + i + "Image");
+                    mOctaveKeys[i - 1].ImageUp = new Bitmap(BasePath + ImageFiles[0]);
+                    mOctaveKeys[i - 1].ImageDown = new Bitmap(BasePath + ImageFiles[1]);
                     mOctaveKeys[i - 1].UseTransparency = true;
                 }
                 mOctaveKeys[1].Pressed = true;
@@ -373,18 +373,18 @@ namespace SimplePiano
                 {
                     mKeys[i] = new CGUIKey();
                     mKeys[i].Bounds = SkinData.GetRectangle("NormalKey" + i.ToString());
-                    Temp = SkinData.GetStrings("NormalKey" + i.ToString() + "Image");
-                    mKeys[i].ImageUp = new Bitmap(BasePath + Temp[0]);
-                    mKeys[i].ImageDown = new Bitmap(BasePath + Temp[1]);
+                    ImageFiles = SkinData.GetStrings("NormalKey" + i.ToString() + "Image");
+                    mKeys[i].ImageUp = new Bitmap(BasePath + ImageFiles[0]);
+                    mKeys[i].ImageDown = new Bitmap(BasePath + ImageFiles[1]);
                 }
 
                 for (int i = 1; i <= 6; i++)
                 {
                     mKeys[i + 8] = new CGUIKey();
                     mKeys[i + 8].Bounds = SkinData.GetRectangle("SharpKey" + i.ToString());
-                    Temp = SkinData.GetStrings("SharpKey" + i.ToString() + "Image");
-                    mKeys[i + 8].ImageUp = new Bitmap(BasePath + Temp[0]);
-                    mKeys[i + 8].ImageDown = new Bitmap(BasePath + Temp[1]);
+                    ImageFiles = SkinData.GetStrings("SharpKey" + i.ToString() + "Image");
+                    mKeys[i + 8].ImageUp = new Bitmap(BasePath + ImageFiles[0]);
+                    mKeys[i + 8].ImageDown = new Bitmap(BasePath + ImageFiles[1]);
                 }
 
                 // The width is that of key 1, and the height runs from the top of key 1 to the
@@ -408,13 +408,13 @@ namespace SimplePiano
         {
             // Only buttons whose image entry exists in the skin are created. Entry [0] is the up
             // image and [1] the down image.
-            string[] Temp = SkinData.TryGetStrings(ImageKey);
-            if (Temp != null)
+            string[] ImageFiles = SkinData.TryGetStrings(ImageKey);
+            if (ImageFiles != null)
             {
                 CGUIKey TheKey = new CGUIKey();
                 TheKey.Bounds = SkinData.GetRectangle(BoundsKey);
-                TheKey.ImageDown = new Bitmap(BasePath + Temp[1]);
-                TheKey.ImageUp = new Bitmap(BasePath + Temp[0]);
+                TheKey.ImageDown = new Bitmap(BasePath + ImageFiles[1]);
+                TheKey.ImageUp = new Bitmap(BasePath + ImageFiles[0]);
                 TheKey.UseTransparency = true;
                 TheKey.Command = (int)Command;
                 // The key is the enum name, so lookups such as mGuiKeys["Record"] depend on these
@@ -510,23 +510,23 @@ namespace SimplePiano
             int KeyIdx = KeyAt(e.X, e.Y);
             if (KeyIdx > -1)
             {
-                if (mCordMode == enmCommands.ChordOff)
+                if (mChordMode == enmCommands.ChordOff)
                 {
                     PressKey(KeyIdx, 0);
                 }
-                else if (mCordMode == enmCommands.ChordMajor)
+                else if (mChordMode == enmCommands.ChordMajor)
                 {
-                    int IndexOf = mScale.IndexOf(KeyIdx);
-                    PressKey(mScale[IndexOf], 0);
-                    PressKey(mScale[(IndexOf + 1) % 12 + 3], 1);
-                    PressKey(mScale[(IndexOf + 4) % 12 + 3], 2);
+                    int ScaleIndex = mScale.IndexOf(KeyIdx);
+                    PressKey(mScale[ScaleIndex], 0);
+                    PressKey(mScale[(ScaleIndex + 1) % 12 + 3], 1);
+                    PressKey(mScale[(ScaleIndex + 4) % 12 + 3], 2);
                 }
-                else if (mCordMode == enmCommands.ChordMinor || mCordMode == enmCommands.ChordMinor7)
+                else if (mChordMode == enmCommands.ChordMinor || mChordMode == enmCommands.ChordMinor7)
                 {
-                    int IndexOf = mScale.IndexOf(KeyIdx);
-                    PressKey(mScale[IndexOf], 0);
-                    PressKey(mScale[(IndexOf) % 12 + 3], 1);
-                    PressKey(mScale[(IndexOf + 4) % 12 + 3], 2);
+                    int ScaleIndex = mScale.IndexOf(KeyIdx);
+                    PressKey(mScale[ScaleIndex], 0);
+                    PressKey(mScale[(ScaleIndex) % 12 + 3], 1);
+                    PressKey(mScale[(ScaleIndex + 4) % 12 + 3], 2);
                 }
             }
             else if (KeyIdx == (int)enmCommands.Quit)
@@ -548,7 +548,7 @@ namespace SimplePiano
 
             if (KeyIdx > -1)
             {
-                if (mCordMode == enmCommands.ChordOff)
+                if (mChordMode == enmCommands.ChordOff)
                 {
                     ReleaseKey(0);
                 }
@@ -566,9 +566,9 @@ namespace SimplePiano
                     case enmCommands.Octave1:
                     case enmCommands.Octave2:
                     case enmCommands.Octave3:
-                        // Maps -200, -201 and -202 to octaves 1, 2 and 3. This relies on Octave1
-                        // to Octave3 having those enum values.
-                        SetOctave(-KeyIdx - 200+1);  
+                        // Maps Octave1, Octave2 and Octave3 (-200, -201 and -202) to octaves 1, 2
+                        // and 3.
+                        SetOctave((int)enmCommands.Octave1 - KeyIdx + 1);
                         break;
                     case enmCommands.Settings:
                         {
@@ -590,19 +590,18 @@ namespace SimplePiano
                         {
                             // Tapping the active chord turns chords off. Tapping another chord
                             // switches to it.
-                            enmCommands PreviousCord = mCordMode;
-                            if (mCordMode != enmCommands.ChordOff)
+                            enmCommands PreviousChord = mChordMode;
+                            if (mChordMode != enmCommands.ChordOff)
                             {
-                                mGuiKeys[mCordMode.ToString()].Pressed = false;
-                                this.Invalidate(mGuiKeys[mCordMode.ToString()].Bounds);
-                                mCordMode = enmCommands.ChordOff;
-                                mCordMode = enmCommands.ChordOff;
+                                mGuiKeys[mChordMode.ToString()].Pressed = false;
+                                this.Invalidate(mGuiKeys[mChordMode.ToString()].Bounds);
+                                mChordMode = enmCommands.ChordOff;
                             }
-                            if (PreviousCord != (enmCommands)KeyIdx)
+                            if (PreviousChord != (enmCommands)KeyIdx)
                             {
-                                mCordMode = (enmCommands)KeyIdx;
-                                mGuiKeys[mCordMode.ToString()].Pressed = true;
-                                this.Invalidate(mGuiKeys[mCordMode.ToString()].Bounds);
+                                mChordMode = (enmCommands)KeyIdx;
+                                mGuiKeys[mChordMode.ToString()].Pressed = true;
+                                this.Invalidate(mGuiKeys[mChordMode.ToString()].Bounds);
                             }
                         }
                         break;
@@ -629,7 +628,7 @@ namespace SimplePiano
                 if(mLastKeyPressed[0] != -1)
                 {
                     ReleaseKey(0);
-                    if (mCordMode != enmCommands.ChordOff)
+                    if (mChordMode != enmCommands.ChordOff)
                     {
                         ReleaseKey(1);
                         ReleaseKey(2);
@@ -733,7 +732,7 @@ namespace SimplePiano
                 {
                     if (mOctaveKeys[i].Contains(X, Y))
                     {
-                        return -200 - i;
+                        return (int)enmCommands.Octave1 - i;
                     }
                 }
                 foreach (KeyValuePair<string, CGUIKey> KeyPair in mGuiKeys)
@@ -938,7 +937,7 @@ namespace SimplePiano
             
         }
 
-        private void mRecorder_NoteStart(object sendr, NoteEventArgs e)
+        private void mRecorder_NoteStart(object sender, NoteEventArgs e)
         {
             this.Invoke((System.Action)(() => 
             {
@@ -948,7 +947,7 @@ namespace SimplePiano
             }));
         }
 
-        private void mRecorder_NoteEnd(object sendr, NoteEventArgs e)
+        private void mRecorder_NoteEnd(object sender, NoteEventArgs e)
         {
             this.Invoke((System.Action)(() =>
             {

@@ -300,9 +300,9 @@ namespace SimplePiano
             /// </summary>
             public bool Exists(int Octave, int Note)
             {
-                Dictionary<int, CNoteData> B;
-                CNoteData C;
-                if (mData.TryGetValue(Octave, out B) && B.TryGetValue(Note, out C))
+                Dictionary<int, CNoteData> OctaveNotes;
+                CNoteData NoteData;
+                if (mData.TryGetValue(Octave, out OctaveNotes) && OctaveNotes.TryGetValue(Note, out NoteData))
                 {
                     return true;
                 }

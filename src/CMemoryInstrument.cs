@@ -22,10 +22,10 @@ namespace SimplePiano
                 // Index 0 is note 1.
                 for (int i = 1; i < 15; i++)
                 {
-                    BinaryReader midiReader = new BinaryReader(File.OpenRead(mSoundPath + "\\" + mCurrentOctave.ToString() + "\\" + i.ToString() + ".wav"));
-                    byte[] noteData = midiReader.ReadBytes((int)midiReader.BaseStream.Length);
+                    BinaryReader wavReader = new BinaryReader(File.OpenRead(mSoundPath + "\\" + mCurrentOctave.ToString() + "\\" + i.ToString() + ".wav"));
+                    byte[] noteData = wavReader.ReadBytes((int)wavReader.BaseStream.Length);
                     mNotesData.Add(noteData);
-                    midiReader.Close();
+                    wavReader.Close();
                 }
             }
         }

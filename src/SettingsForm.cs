@@ -3,9 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using System.IO;
-using System.Xml.Schema;
 using Microsoft.Win32;
 
 namespace SimplePiano
@@ -705,9 +703,9 @@ namespace SimplePiano
              {
                  // CreateSubKey opens the key if it already exists, so pressing Register twice
                  // just rewrites the same value.
-                 RegistryKey keyInter = key.CreateSubKey("SimplePiano");
-                 keyInter.SetValue("ProcName", "SimplePiano.exe");
-                 keyInter.Close();
+                 RegistryKey appKey = key.CreateSubKey("SimplePiano");
+                 appKey.SetValue("ProcName", "SimplePiano.exe");
+                 appKey.Close();
                  key.Close();
                  btnRegisterMT.Enabled = false;
                  btnUnregisterMT.Enabled = true;
@@ -724,14 +722,14 @@ namespace SimplePiano
             RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\HTC\TouchGL\Pinch\WhiteList", true);
             if (key != null)
             {
-                RegistryKey keyInter = key.OpenSubKey("SimplePiano",true);
+                RegistryKey appKey = key.OpenSubKey("SimplePiano",true);
 
                 try
                 {
                     // Only the value is removed and the subkey is kept. A missing subkey leaves
-                    // keyInter null, and the catch reports that as an error.
-                    keyInter.DeleteValue("ProcName", false);
-                    keyInter.Close();
+                    // appKey null, and the catch reports that as an error.
+                    appKey.DeleteValue("ProcName", false);
+                    appKey.Close();
                     MessageBox.Show("SimplePiano was succeffully unregistered from multitouch events\nDevice must be rebooted for changes to take effect", "SimplePiano", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
                     btnRegisterMT.Enabled = true;
                     btnUnregisterMT.Enabled = false;

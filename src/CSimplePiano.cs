@@ -84,16 +84,12 @@ namespace SimplePiano
         /// </summary>
         long HiWord(long nDWord)
         {
-          long retVal = 0xffff0000L & nDWord;
-            retVal = retVal >> 0x10;
-            return(retVal); 
+            return (0xffff0000L & nDWord) >> 0x10;
         }
 
         long LoWord(long nDWord)
         {
-            long result = 0xffffL & nDWord;
-
-            return(result);
+            return 0xffffL & nDWord;
         }
 
         private void registerWndProc()
